@@ -282,6 +282,7 @@ namespace BRANELOR.Setup.LicenceManager {
 		/// </summary>
 		static bool SetRegValue(Platforms platform, string keyPath, string valueName, object value, RegistryValueKind type) {
 			UIntPtr hkey = UIntPtr.Zero;
+			IntPtr ptr = IntPtr.Zero;
             
 			try {
                 RegistryAccess desiredAccess = RegistryAccess.NONE;
@@ -291,7 +292,6 @@ namespace BRANELOR.Setup.LicenceManager {
 
                 if (RegOpenKeyEx(HKEY_LOCAL_MACHINE, keyPath, 0, desiredAccess, out hkey) == ERROR_SUCCESS) {
 					int valueSize = 0;
-					IntPtr ptr = IntPtr.Zero;
 
 					switch (type) {
 						case RegistryValueKind.String:
@@ -323,6 +323,8 @@ namespace BRANELOR.Setup.LicenceManager {
 			} finally {
 				if (hkey != UIntPtr.Zero)
 					RegCloseKey(hkey);
+				if (ptr != IntPtr.Zero)
+					Marshal.FreeHGlobal(ptr);
 			}
 			
 			return false;
