@@ -76,16 +76,18 @@ namespace BRANELOR.Setup.LicenceManager {
 		/// <returns>True if the bitness is x64 otherwise false (x86)</returns>
 		private static bool GetWindowsBitness() {
 			try {
-				var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor");
-
-				var info = searcher.Get();
-				foreach (var mObject in info) {
-					if (mObject != null) {
-						foreach (var data in mObject.Properties) {
-							// AddressWidth is the operating system's address width, not the CPU's,
-							// so a 64-bit processor running 32-bit Windows still reports 32 here.
-							if (data.Name == "AddressWidth" && 64 == (ushort)data.Value) {
-								return true;
+				using (var searcher = new ManagementObjectSearcher("SELECT * FROM Win32_Processor"))
+				using (var info = searcher.Get()) {
+					foreach (var mObject in info) {
+						using (mObject) {
+							if (mObject != null) {
+								foreach (var data in mObject.Properties) {
+									// AddressWidth is the operating system's address width, not the CPU's,
+									// so a 64-bit processor running 32-bit Windows still reports 32 here.
+									if (data.Name == "AddressWidth" && 64 == (ushort)data.Value) {
+										return true;
+									}
+								}
 							}
 						}
 					}

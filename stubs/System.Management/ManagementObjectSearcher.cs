@@ -2,13 +2,14 @@
 // Util.GetWindowsBitness calls, and answers a Win32_Processor query from this machine's real
 // operating system width.
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Text.RegularExpressions;
 
 namespace System.Management {
 	/// <summary>
 	/// Runs a WQL query of the form "SELECT ... FROM class".
 	/// </summary>
-	public class ManagementObjectSearcher {
+	public class ManagementObjectSearcher : Component {
 		private readonly string queryString;
 
 		public ManagementObjectSearcher(string queryString) {
@@ -33,10 +34,13 @@ namespace System.Management {
 		}
 	}
 
-	public class ManagementObjectCollection : List<ManagementBaseObject> {
+	public class ManagementObjectCollection : List<ManagementBaseObject>, IDisposable {
+		// Nothing unmanaged is held here; Dispose exists for callers that release WMI results.
+		public void Dispose() {
+		}
 	}
 
-	public class ManagementBaseObject {
+	public class ManagementBaseObject : Component {
 		public PropertyDataCollection Properties { get; } = new PropertyDataCollection();
 	}
 
