@@ -386,7 +386,7 @@ namespace BRANELOR.Setup.LicenceManager {
 			(Platforms platform, string keyPath)
 		{
 			UIntPtr hkey = UIntPtr.Zero;
-			List<string> regValueNames = new List<string>();
+			List<string> regSubKeyNames = new List<string>();
 
 			try {
                 RegistryAccess desiredAccess = RegistryAccess.NONE;
@@ -412,8 +412,8 @@ namespace BRANELOR.Setup.LicenceManager {
                             if (RegEnumKeyEx(hkey, ki, subKeyName, ref subKeyNameLength, IntPtr.Zero,
                                 IntPtr.Zero, ref keyClassSize, IntPtr.Zero) == ERROR_SUCCESS) {
                                     string subKeyString = subKeyName.ToString();
-                                    if (!regValueNames.Contains(subKeyString))
-                                        regValueNames.Add(subKeyString);
+                                    if (!regSubKeyNames.Contains(subKeyString))
+                                        regSubKeyNames.Add(subKeyString);
                             }
                         }
                     }
@@ -424,7 +424,7 @@ namespace BRANELOR.Setup.LicenceManager {
                     RegCloseKey(hkey);
             }
 
-            return regValueNames;
+            return regSubKeyNames;
         }
 		
         public static bool CreateRegKey(Platforms platform, string keyPath) {
