@@ -330,7 +330,7 @@ namespace BRANELOR.Setup.LicenceManager {
 			return false;
 		}
 
-        public static System.Collections.Generic.List<string> GetRegValueNames
+        public static List<string> GetRegValueNames
 			(Platforms platform, string keyPath)
 		{
 			UIntPtr hkey = UIntPtr.Zero;
@@ -382,7 +382,7 @@ namespace BRANELOR.Setup.LicenceManager {
             return regValueNames;
         }
 
-        public static System.Collections.Generic.List<string> GetRegSubKeyNames
+        public static List<string> GetRegSubKeyNames
 			(Platforms platform, string keyPath)
 		{
 			UIntPtr hkey = UIntPtr.Zero;
