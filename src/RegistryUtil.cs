@@ -16,13 +16,13 @@ namespace BRANELOR.Setup.LicenceManager {
 /// Fields
         static private UIntPtr HKEY_LOCAL_MACHINE = new UIntPtr(0x80000002);
 
-        public const int ERROR_SUCCESS = 0;
-        public const int ERROR_FILE_NOT_FOUND = 2;
-        public const int ERROR_ACCESS_DENIED = 5;
         /// <summary>
         /// Win32 error codes compared against the API return values, which are returned directly
         /// rather than through GetLastError.
         /// </summary>
+        public const int ERROR_SUCCESS = 0;
+        public const int ERROR_FILE_NOT_FOUND = 2;
+        public const int ERROR_ACCESS_DENIED = 5;
         public const int ERROR_INSUFFICIENT_BUFFER = 0x7a; // 122 Dec
         public const int ERROR_MORE_DATA = 0xea; // 234 Dec
 
