@@ -52,8 +52,8 @@ namespace BRANELOR.Setup.LicenceManager {
 		/// <summary>
 		/// Removes the file type associations.
 		/// </summary>
-		/// <param name="platform">The platform (X86, X64) - the resgistry is delete for the selected platform.</param>
-		/// <param name="fileTypes">The file types (withouth dot).</param>
+		/// <param name="platform">The platform (X86, X64) - the registry is deleted for the selected platform.</param>
+		/// <param name="fileTypes">The file types (without dot).</param>
 		public static void RemoveFileAssociations(Platforms platform, params string[] fileTypes) {
 			try {
 				// The try wraps the whole loop, so one failing delete skips the remaining keys and
