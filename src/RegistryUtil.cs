@@ -295,11 +295,10 @@ namespace BRANELOR.Setup.LicenceManager {
 
 					switch (type) {
 						case RegistryValueKind.String:
-							// Size in bytes includes the terminating zero, counted in the encoding that
-							// StringToHGlobalAnsi writes (UTF-8 under Mono, the ANSI code page on
-							// Windows), so "abc" gives 4 and "Grüße" under UTF-8 gives 8.
-							valueSize = (Type.GetType("Mono.Runtime") != null ? Encoding.UTF8 : Encoding.Default).GetByteCount((string)value) + 1;
 							ptr = Marshal.StringToHGlobalAnsi((string)value);
+							// Size in bytes of what StringToHGlobalAnsi wrote, whatever its encoding,
+							// including the terminating zero: "abc" gives 4, "Grüße" in UTF-8 gives 8.
+							while (Marshal.ReadByte(ptr, valueSize++) != 0) { }
 							break;
 
 						case RegistryValueKind.DWord:
